@@ -1,0 +1,11 @@
+using System;
+
+namespace Solrovia.WcfLib
+{
+    /// <summary>
+    /// A service served over WCF until disposed.
+    /// </summary>
+    public interface IWcfHost : IDisposable
+    {
+    }
+}
