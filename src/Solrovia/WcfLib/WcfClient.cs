@@ -30,14 +30,15 @@ namespace Solrovia.WcfLib
         #region interface methods IDisposable
         public void Dispose()
         {
+            // Mono's WCF never completes the close handshake of a duplex session channel (Close
+            // waits out its timeout), so the channel is aborted; the service sees it end either way.
+            ((ICommunicationObject)this.ServerProxy).Abort();
             try
             {
-                ((ICommunicationObject)this.ServerProxy).Close();
                 this.channelFactory.Close();
             }
             catch (Exception)
             {
-                ((ICommunicationObject)this.ServerProxy).Abort();
                 this.channelFactory.Abort();
             }
         }
