@@ -95,7 +95,8 @@ namespace Solrovia.WcfLib
             if (serviceHosts.TryGetValue(key, out serviceHost))
             {
                 serviceHosts.Remove(key);
-                serviceHost.Close();
+                // Mono's listener loop may not notice the close until the binding's close timeout (a minute) is over
+                serviceHost.Close(TimeSpan.FromSeconds(2));
             }
 
             var endpoints = endpointsByAuthority[key];
