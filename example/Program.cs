@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using log4net.Core;
-using Solrovia.ComponentState;
 using Solrovia.Diagnostics;
 using Solrovia.Emcs.MessageBus;
 using Solrovia.Server.Configuration;
