@@ -73,12 +73,9 @@ namespace Solrovia.ComponentState.Example
                     Thread.Sleep(500);
                 }
 
-                // Mono's WCF builds every callback channel of a port from its first contract, so
-                // the live log goes over a server of its own on the next port
-                Console.WriteLine("Remote live log at {0}:{1}:", address, port + 1);
+                Console.WriteLine("Remote live log at {0}:{1}:", address, port);
                 var remoteMessage = new ManualResetEvent(false);
-                using (var server = new ComponentLiveLogManagementServer(address, port + 1))
-                using (var client = new ComponentLiveLogManagementClient(address, port + 1, (service, time, level, message) =>
+                using (var client = new ComponentLiveLogManagementClient(address, port, (service, time, level, message) =>
                 {
                     Console.WriteLine("remote live log {0} {1}: {2}", service, level, message);
                     remoteMessage.Set();

@@ -112,10 +112,23 @@ namespace Solrovia.ComponentState.Tests
             {
                 domain.DoCallBack(() =>
                 {
+                    var received = new List<string>();
                     using (var manager = new ComponentStateDefaultManager())
+                    using (var client = new ComponentLiveLogManagementClient("localhost", 18803, (component, time, level, message) =>
+                    {
+                        lock (received) received.Add(component + " " + level + " " + message);
+                    }))
+                    {
                         AppDomain.CurrentDomain.SetData("component", remoteState(manager, 18803).ComponentAddress.ToString());
+                        client.SetLevel(new BaseLogicalAddress("Subscriber"), new BaseLogicalAddress("WcfComponent"), Level.Warn);
+                        Thread.Sleep(500);
+                        log.Warn("at Warn");
+                        waitFor(() => received.Count > 0);
+                        lock (received) AppDomain.CurrentDomain.SetData("received", string.Join("|", received));
+                    }
                 });
                 Assert.Equal("WcfComponent", domain.GetData("component"));
+                Assert.Equal("WcfComponent WARN at Warn", domain.GetData("received"));
             }
             finally
             {

@@ -118,6 +118,8 @@ namespace Solrovia.WcfLib
         {
             this.instanceContext = new InstanceContext(this.instance);
             endpointDispatcher.DispatchRuntime.InstanceContextProvider = this;
+            // Mono finds the callback contract of a session in this type, else the shared host's first service type
+            endpointDispatcher.DispatchRuntime.Type = this.instance.GetType();
         }
 
         public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters)
