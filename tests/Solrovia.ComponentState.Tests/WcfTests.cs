@@ -113,7 +113,7 @@ namespace Solrovia.ComponentState.Tests
                 domain.DoCallBack(() =>
                 {
                     var received = new List<string>();
-                    using (var manager = new ComponentStateDefaultManager())
+                    using (var manager = new LevelRecordingManager())
                     using (var client = new ComponentLiveLogManagementClient("localhost", 18803, (component, time, level, message) =>
                     {
                         lock (received) received.Add(component + " " + level + " " + message);
@@ -121,7 +121,7 @@ namespace Solrovia.ComponentState.Tests
                     {
                         AppDomain.CurrentDomain.SetData("component", remoteState(manager, 18803).ComponentAddress.ToString());
                         client.SetLevel(new BaseLogicalAddress("Subscriber"), new BaseLogicalAddress("WcfComponent"), Level.Warn);
-                        Thread.Sleep(500);
+                        waitFor(() => manager.Level == Level.Warn);
                         log.Warn("at Warn");
                         waitFor(() => received.Count > 0);
                         lock (received) AppDomain.CurrentDomain.SetData("received", string.Join("|", received));

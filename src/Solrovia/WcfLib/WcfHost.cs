@@ -4,6 +4,7 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
+using System.Threading;
 
 namespace Solrovia.WcfLib
 {
@@ -109,6 +110,8 @@ namespace Solrovia.WcfLib
             foreach (var endpoint in endpoints)
                 serviceHost.AddServiceEndpoint(endpoint.contract, endpoints[0].binding, endpoint.address).Behaviors.Add(endpoint);
             serviceHost.Open();
+            // Mono's listener loop starts on a thread of its own and would miss a close that came before it runs
+            Thread.Sleep(100);
             serviceHosts[key] = serviceHost;
         }
         #endregion
