@@ -18,6 +18,9 @@ namespace Solrovia.ComponentState
         #region constructor
         public ComponentStateDefaultManager()
         {
+            this.CpuUsageMeter = new CpuUsageMeter();
+            this.MemoryMeter = new MemoryMeter();
+
             try
             {
                 // NB if no WCF section exists nothing happens - meaning that wcf cannot be used to contact this component
@@ -31,9 +34,6 @@ namespace Solrovia.ComponentState
                 {
                     log.Warn("WCF section is missing from config or port=0");
                 }
-
-                this.CpuUsageMeter = new CpuUsageMeter();
-                this.MemoryMeter = new MemoryMeter();
             }
             catch (Exception e)
             {

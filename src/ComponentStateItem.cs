@@ -65,7 +65,6 @@ namespace Solrovia.ComponentState
             foreach (var item in this.SubItems)
                 list.Add(item);
             list.Add(this.ComponentAddress);
-            list.Add(this.UtcCreationTime);
 
             var obj = list as IEnumerable<object>;
             return Utilities.Utilities.AggregateHashCodeFor(obj);
@@ -73,7 +72,9 @@ namespace Solrovia.ComponentState
         #endregion
 
         #region properties
+        [System.Runtime.Serialization.DataMember]
         public BaseLogicalAddress ComponentAddress { get; private set; }
+        [System.Runtime.Serialization.DataMember]
         public DateTime UtcCreationTime { get; set; }
         #endregion
     }

@@ -103,7 +103,8 @@ namespace Solrovia.ComponentState
             lock (sync)
             {
                 killTimer();
-                publishers.Remove(Tuple.Create(this.subscriber, this.mode, this.linkedService));
+                // a replaced publisher leaves its successor registered
+                publishers.Remove(new KeyValuePair<Tuple<BaseLogicalAddress, ComponentStateItem.Mode, BaseLogicalAddress>, ComponentStatePublisher>(Tuple.Create(this.subscriber, this.mode, this.linkedService), this));
             }
         }
         #endregion

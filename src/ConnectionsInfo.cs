@@ -123,7 +123,6 @@ namespace Solrovia.ComponentState
 			{
 				Address,
 				PortGroupId,
-				PortGroupName,
 				Online
 			});
 		}

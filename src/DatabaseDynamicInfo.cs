@@ -60,6 +60,7 @@ namespace Solrovia.ComponentState
 		[DataMember]
 		public long BytesWritten { get; private set; }
 
+		[DataMember]
 		public int NumConnections { get; private set; }
 
 		public void ToStrings(IList<String> list, int level)

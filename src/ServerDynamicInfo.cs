@@ -118,6 +118,7 @@ namespace Solrovia.ComponentState
 		[DataMember]
 		public bool IsPublicationPresent { get; private set; }
 
+		[DataMember]
 		public Subscription[] Subscriptions { get; private set; }
 
 		public void ToStrings(IList<string> list, int level)

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
 using Solrovia.ComponentState;
 using Solrovia.Diagnostics;
 using Solrovia.Emcs.MessageBus;
@@ -105,6 +108,16 @@ namespace Solrovia.ComponentState.Tests
                 "    Subscriber: 7",
             }, lines);
 
+            var serializer = new DataContractSerializer(typeof(ComponentStateItem), state.SubItems.Select(item => item.GetType()));
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, state);
+                stream.Position = 0;
+                var contractCopy = (ComponentStateItem)serializer.ReadObject(stream);
+                Assert.Equal(state, contractCopy);
+                Assert.Equal(render(state), render(contractCopy));
+            }
+
             state.SubItems.Add(new InterComponentInfo(new InterComponentTimingInfo(12, -3), new InterComponentCallsInfo(4, 5)));
             state.SubItems.Add(new SystemStateInfo(new MemoryMeter().GetMemoryStatus(), 17));
             var copy = SerializationUtil.DeserializeFromByteArrayUsingBinaryFormatter<ComponentStateItem>(
@@ -128,6 +141,7 @@ namespace Solrovia.ComponentState.Tests
             var doors = new ConnectionInfo(new BaseLogicalAddress("Door"), new CompoundId(1, 2), true) { PortGroupName = "Doors" };
             var lifts = new ConnectionInfo(new BaseLogicalAddress("Door"), new CompoundId(1, 2), true) { PortGroupName = "Lifts" };
             Assert.Equal(unnamed, doors);
+            Assert.Equal(unnamed.GetHashCode(), doors.GetHashCode());
             Assert.NotEqual(doors, lifts);
             Assert.NotEqual(new ConnectionInfo(new BaseLogicalAddress("Door"), new CompoundId(1, 3), true), unnamed);
         }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
+using System.Text;
 using System.Threading;
 using log4net.Core;
 using Solrovia.ComponentState;
@@ -65,9 +67,13 @@ namespace Solrovia.ComponentState.Tests
                     return true;
                 }))
                 {
-                    client.Subscribe(new BaseLogicalAddress("Subscriber"), ComponentStateItem.Mode.Standard, null, 1, null);
+                    client.Subscribe(new BaseLogicalAddress("Subscriber"), ComponentStateItem.Mode.Standard, null, 1, "parameters");
                     Assert.True(waitFor(() => updates.Count > 0));
                     Assert.Equal("TestComponent", updates[0].ToString());
+
+                    var notAState = SerializationUtil.SerializeToByteArrayUsingBinaryFormatter<object>(new StringBuilder("not a state"));
+                    Assert.Throws<SerializationException>(() => client.Update(new BaseLogicalAddress("Server"), 1, notAState));
+                    Assert.Throws<SerializationException>(() => server.Subscribe(new BaseLogicalAddress("Subscriber"), 1, null, 1, notAState));
                 }
             }
         }
