@@ -140,7 +140,7 @@ namespace Solrovia.ComponentState
             {
                // Copied to an array because a failed publisher is removed from publishers inside
                // the loop.
-               var serviceSubscribers = publishers.Where(kvp => kvp.Key.Item2 == service).Select(kvp2 => kvp2.Value).ToArray();
+               var serviceSubscribers = publishers.Where(kvp => kvp.Key.Item2 == service).Select(kvp => kvp.Value).ToArray();
                if (serviceSubscribers.Any())
                {
                   foreach (var publisher in serviceSubscribers)
@@ -235,7 +235,7 @@ namespace Solrovia.ComponentState
          if (!subscribers.Any())
             return Level.Off;
 
-         return subscribers.Min(pp => pp.level);
+         return subscribers.Min(p => p.level);
       }
    }
 }
