@@ -68,8 +68,7 @@ namespace Solrovia.ComponentState
 
         public override int GetHashCode()
         {
-            var obj = this.ClientStatuses as object[];
-            return Utilities.Utilities.AggregateHashCodeFor(obj);
+            return Utilities.Utilities.AggregateHashCodeFor(this.ClientStatuses);
         }
         #endregion
     }

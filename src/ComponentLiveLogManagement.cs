@@ -182,7 +182,7 @@ namespace Solrovia.ComponentState
         #region constructor
         public ComponentLiveLogManagementServer(string hostName, int serverPort)
         {
-            this.wcfHost = new WcfHost<IWcfComponentLiveLogger>(hostName, serverPort, (IWcfComponentLiveLogger)this, false, false);
+            this.wcfHost = new WcfHost<IWcfComponentLiveLogger>(hostName, serverPort, this, false, false);
         }
         #endregion
 

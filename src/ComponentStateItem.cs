@@ -66,8 +66,7 @@ namespace Solrovia.ComponentState
                 list.Add(item);
             list.Add(this.ComponentAddress);
 
-            var obj = list as IEnumerable<object>;
-            return Utilities.Utilities.AggregateHashCodeFor(obj);
+            return Utilities.Utilities.AggregateHashCodeFor(list);
         }
         #endregion
 

@@ -182,7 +182,7 @@ namespace Solrovia.ComponentState
         #region constructor
         public ComponentStateManagementServer(string hostName, int serverPort, IComponentStateManager componentStateManager)
         {
-            this.wcfHost = new WcfHost<IWcfComponentStateManagement>(hostName, serverPort, (IWcfComponentStateManagement)this, false, false);
+            this.wcfHost = new WcfHost<IWcfComponentStateManagement>(hostName, serverPort, this, false, false);
             this.componentStateManager = componentStateManager;
         }
         #endregion
@@ -192,8 +192,7 @@ namespace Solrovia.ComponentState
         public byte[] GetState(int mode, BaseLogicalAddress linkedService, object parameters)
         {
             var componentState = this.componentStateManager.GetState((ComponentStateItem.Mode)mode, linkedService, parameters);
-            var result = SerializationUtil.SerializeToByteArrayUsingBinaryFormatter(componentState);
-            return result;
+            return SerializationUtil.SerializeToByteArrayUsingBinaryFormatter(componentState);
         }
         public void Subscribe(BaseLogicalAddress subscriber, int mode, BaseLogicalAddress linkedService, int frequency, byte[] parametersAsByteArray)
         {

@@ -63,7 +63,7 @@ namespace Solrovia.ComponentState
 				return false;
 			for (int index = 0; index < Connections.Length; index++)
 			{
-				if (!Connections[index].Equals((object)other.Connections[index]))
+				if (!Connections[index].Equals(other.Connections[index]))
 					return false;
 			}
 			return true;
@@ -71,8 +71,7 @@ namespace Solrovia.ComponentState
 
 		public override int GetHashCode()
 		{
-			object[] objArray = Connections;
-			return Utilities.Utilities.AggregateHashCodeFor(objArray);
+			return Utilities.Utilities.AggregateHashCodeFor(Connections);
 		}
 	}
 	[Serializable, DataContract]

@@ -97,10 +97,8 @@ namespace Solrovia.ComponentState
 
       public override int GetHashCode()
       {
-         // Array covariance lets the tuple array pass as object[] to the aggregate hash helper
-         // without copying.
-         object[] objs = PortPairs;
-         return Utilities.Utilities.AggregateHashCodeFor(objs);
+         // Covariance lets the tuple array pass to the aggregate hash helper without copying.
+         return Utilities.Utilities.AggregateHashCodeFor(PortPairs);
       }
    }//ProtocolServicePortsInfo
 }

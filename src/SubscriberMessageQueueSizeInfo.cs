@@ -71,8 +71,7 @@ namespace Solrovia.ComponentState
       public override int GetHashCode()
       {
          // Built from the same two fields Equals compares, with Size boxed into the object array.
-         var hash = Utilities.Utilities.AggregateHashCodeFor(new object[] { SubscriberUId, Size });
-         return hash;
+         return Utilities.Utilities.AggregateHashCodeFor(new object[] { SubscriberUId, Size });
       }
    }
 }

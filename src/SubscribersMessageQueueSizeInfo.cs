@@ -83,10 +83,8 @@ namespace Solrovia.ComponentState
 
       public override int GetHashCode()
       {
-         // Array covariance passes the entries as object[], so the hash follows each entry's
-         // GetHashCode.
-         object[] objs = Subscribers;
-         return Utilities.Utilities.AggregateHashCodeFor(objs);
+         // Covariance passes the entries as objects, so the hash follows each entry's GetHashCode.
+         return Utilities.Utilities.AggregateHashCodeFor(Subscribers);
       }
    }
 }
